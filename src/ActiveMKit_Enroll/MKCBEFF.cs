@@ -1,6 +1,7 @@
 namespace ActiveMKit_Enroll
 {
   using System;
+  using System.IO;
   using System.Runtime.InteropServices;
   using Sagem.MorphoKit;
   
@@ -22,9 +23,7 @@ namespace ActiveMKit_Enroll
     {
       get
       {
-        // The set check uses the FormatOwner flag, so FormatType reads as null until FormatOwner
-        // has been set.
-        if (_cbeff.FormatOwnerIsSet)
+        if (_cbeff.FormatTypeIsSet)
           return _cbeff.FormatType;
         else
           return null;
@@ -296,17 +295,22 @@ namespace ActiveMKit_Enroll
         _cbeff.Clear();
     }
 
+    /// <summary>
+    /// Writes what Write makes to the file, and returns Write's status.
+    /// </summary>
     public short Save([In] int i_Type,
                       [In] string filename)
     {
-      Marshal.ThrowExceptionForHR(-2147467263 /* E_NOTIMPL */);
-      return -1;
+      object buffer;
+      short s = Write(i_Type, out buffer);
+      if (s == 0)
+        File.WriteAllBytes(filename, (byte[])buffer);
+      return s;
     }
 
     public short LoadFromFile([In] string filename, [In] int i_Type)
     {
-      Marshal.ThrowExceptionForHR(-2147467263 /* E_NOTIMPL */);
-      return -1;
+      return Load(File.ReadAllBytes(filename), i_Type);
     }
     #endregion
   }

@@ -75,10 +75,9 @@ namespace ActiveMKit_Enroll
 			get { return _numberOfBands; }
 		}
 
-		// Not available
 		public int pixels
 		{
-			get { return 0; }
+			get { return _sizeX * _sizeY; }
 		}
 
 		#endregion
@@ -125,6 +124,7 @@ namespace ActiveMKit_Enroll
                     // After an edit the stored format is always BMP, whatever the image was
                     // before, so a later GetImage of the old format re-encodes it.
                     _imageFormat = 1;
+                    _numberOfBands = 1;
 
                     ms.Read(_value, 0, (int)ms.Length);
                 }
@@ -159,6 +159,8 @@ namespace ActiveMKit_Enroll
 
                     _value = new Byte[ms.Length];
                     _imageFormat = 1;
+                    _sizeX = (short)ImgSrc.Width;
+                    _sizeY = (short)ImgSrc.Height;
 
                     ms.Read(_value, 0, (int)ms.Length);
                 }

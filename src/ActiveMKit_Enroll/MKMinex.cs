@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Sagem.MorphoKit;
 
 namespace ActiveMKit_Enroll
 {
@@ -7,15 +8,39 @@ namespace ActiveMKit_Enroll
     [ComVisible(true)]
     public class MKMinex : IMKMinex
     {
+        /// <summary>
+        /// View number and impression type of the first finger view, after the 26-byte ANSI 378
+        /// record header and the finger position.
+        /// </summary>
+        private const int AnsiViewImpression = 27;
+
         #region IMKMinex Members
 
         public short CodeToMinexFormat([In] object i_varImage, [In] short i_sImageHeight, [In] short i_sImageWidth, [In] short i_sFingerPos, [In] short i_sImpressionType, out object o_varMinexTemplate)
         {
             o_varMinexTemplate = null;
 
-            // Always throws E_NOTIMPL (0x80004001); the return statement is never reached.
-            Marshal.ThrowExceptionForHR(-2147467263);
-            return (short)-1;
+            // Codes the image as an ANSI 378 template, then writes the impression type into the low
+            // bits of its finger view's second byte. Any failure returns -1.
+            using (Coder pkCoder = new Coder())
+            {
+                pkCoder.TemplateFormat = TemplateFormat.MK_ANSI_378;
+                try
+                {
+                    ICoderResult result = pkCoder.Enroll(i_varImage as byte[], i_sImageWidth, i_sImageHeight, i_sFingerPos);
+                    if (result.Quality == 0)
+                        return (short)-1;
+
+                    byte[] template = result.Template;
+                    template[AnsiViewImpression] = (byte)((template[AnsiViewImpression] & 0xF0) | (i_sImpressionType & 0x0F));
+                    o_varMinexTemplate = template;
+                    return 0;
+                }
+                catch (MorphoKitException)
+                {
+                    return (short)-1;
+                }
+            }
         }
 
         #endregion

@@ -50,6 +50,7 @@ namespace ActiveMKit_Enroll
                         object maybeCkf = Marshal.GetObjectForIUnknown(ckf[0]);
 
                         o_ExportedBuffer = conv.Export(maybeCkf as byte[], fp[0], format);
+                        error = Errors.MK_SUCCESS;
                     }
                     catch (MorphoKitException myEx)
                     {
@@ -71,10 +72,6 @@ namespace ActiveMKit_Enroll
                 }
                 else
                     o_ExportedBuffer = null;
-
-                // This overwrites any code set in the catch, so success is returned even after a
-                // caught failure with a null buffer.
-                error = Errors.MK_SUCCESS;
             }
 
             return (short)error;
@@ -107,6 +104,7 @@ namespace ActiveMKit_Enroll
                         // Import
                         arrayCkf[i] = conv.Import(array[i], format, fingerPos[i]);
                     }
+                    error = Errors.MK_SUCCESS;
                 }
                 catch (MorphoKitException myEx)
                 {
@@ -129,10 +127,6 @@ namespace ActiveMKit_Enroll
                 o_PkCF = arrayCkf;
                 o_FingerPos = null;
                 io_ExtendedParam = null;
-
-                // As in ExportMinutiae, success is returned even when the import failed and o_PkCF
-                // is null.
-                error = Errors.MK_SUCCESS;
             }
             return (short)error;
 		}
