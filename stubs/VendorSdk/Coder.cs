@@ -123,8 +123,9 @@ namespace Sagem.MorphoKit
             byte quality = 0;
             if (t.Minutiae.Count > 0)
             {
-                double area = foreground.Count(f => f) / (double)foreground.Length;
-                double contrast = foreground.Select((f, i) => f ? deviation[i] : 0).Sum() / Math.Max(1, foreground.Count(f => f)) / 60;
+                int blocks = foreground.Count(f => f);
+                double area = blocks / (double)foreground.Length;
+                double contrast = foreground.Select((f, i) => f ? deviation[i] : 0).Sum() / blocks / 60;
                 double count = t.Minutiae.Count / 30.0;
                 quality = (byte)Math.Max(1, Math.Round(100 * (0.4 * Math.Min(1, contrast) + 0.3 * Math.Min(1, 2 * area) + 0.3 * Math.Min(1, count))));
             }

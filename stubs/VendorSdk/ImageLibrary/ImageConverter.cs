@@ -23,7 +23,6 @@ namespace Sagem.MorphoKit.ImageLibrary
         public static void ConvertBmpToJpeg2000(Bitmap bmp, int factor, out byte[] jp2)
         {
             bool grey = bmp.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed;
-            int channels = grey ? 1 : 3;
             using (MemoryStream pnm = new MemoryStream())
             {
                 byte[] header = System.Text.Encoding.ASCII.GetBytes((grey ? "P5\n" : "P6\n") + bmp.Width + " " + bmp.Height + "\n255\n");
@@ -35,7 +34,7 @@ namespace Sagem.MorphoKit.ImageLibrary
                         if (grey)
                             pnm.WriteByte(c.R);
                         else
-                            pnm.Write(new[] { c.R, c.G, c.B }, 0, channels);
+                            pnm.Write(new[] { c.R, c.G, c.B }, 0, 3);
                     }
                 // A small image takes fewer resolution levels than the encoder's default of 6.
                 int levels = Math.Min(6, 1 + (int)Math.Log(Math.Min(bmp.Width, bmp.Height), 2));
