@@ -24,8 +24,9 @@ namespace Sagem.MorphoKit
             if (a.Count == 0 || b.Count == 0)
                 return 0;
             int best = 0;
+            List<Minutia> anchorsB = b.OrderByDescending(m => m.Quality).Take(Candidates).ToList();
             foreach (Minutia anchorA in a.OrderByDescending(m => m.Quality).Take(Candidates))
-                foreach (Minutia anchorB in b.OrderByDescending(m => m.Quality).Take(Candidates))
+                foreach (Minutia anchorB in anchorsB)
                 {
                     // Turn a by the anchors' angle difference about anchorA, then shift it onto anchorB,
                     // in coordinates whose y grows upwards, as the angles do.
