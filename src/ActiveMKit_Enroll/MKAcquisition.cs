@@ -179,9 +179,9 @@ namespace ActiveMKit_Enroll
           template = verifyResult.AcquisitionResult.Template;
           quality = verifyResult.AcquisitionResult.Quality;
           _matchingScore = verifyResult.AuthenticateScore;
-          // A verification counts as failed (2) when the score is below matchingThreshold. A
-          // result of -19 is kept as it is, so that it is reported as 4 below.
-          if (_status != -19 && _matchingScore < _matchingThreshold)
+          // A capture that succeeded counts as a failed verification (2) when the score is below
+          // matchingThreshold. A failed capture keeps its own status, mapped below.
+          if (_status == 0 && _matchingScore < _matchingThreshold)
           {
             _status = 2;
           }
@@ -715,14 +715,18 @@ namespace ActiveMKit_Enroll
         Marshal.ThrowExceptionForHR(-2147467259); // E_FAIL
       }
 
-      Sagem.MorphoKit.Converter converter = new Sagem.MorphoKit.Converter();
-      // The input is always imported as the normal format, so a compact template is not recognised
-      // here. Convert.ToByte throws OverflowException when fingerId is outside 0 to 255.
-      byte[] pkn = converter.Import(template, TemplateFormat.MORPHO_PK_NORMAL, Convert.ToByte(i__fingerId));
-      
-      Sagem.MorphoKit.Coder pkCoder = new Sagem.MorphoKit.Coder();
-      byte result = pkCoder.GetCompositeTemplateQuality( pkn, Convert.ToByte(i__fingerId), Convert.ToInt32(i__matchingScore)); 
-      return Convert.ToInt16(result);
+      using (Sagem.MorphoKit.Converter converter = new Sagem.MorphoKit.Converter())
+      {
+        // The input is always imported as the normal format, so a compact template is not recognised
+        // here. Convert.ToByte throws OverflowException when fingerId is outside 0 to 255.
+        byte[] pkn = converter.Import(template, TemplateFormat.MORPHO_PK_NORMAL, Convert.ToByte(i__fingerId));
+
+        using (Sagem.MorphoKit.Coder pkCoder = new Sagem.MorphoKit.Coder())
+        {
+          byte result = pkCoder.GetCompositeTemplateQuality( pkn, Convert.ToByte(i__fingerId), Convert.ToInt32(i__matchingScore));
+          return Convert.ToInt16(result);
+        }
+      }
     }
 
     public short CoderType

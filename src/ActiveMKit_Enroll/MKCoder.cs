@@ -24,6 +24,7 @@ namespace ActiveMKit_Enroll
     private enum Errors
     {
         MK_SUCCESS = 0x1001,
+        MK_INTERNAL_ERROR = 0x1003,
         MK_NO_ERROR = 0x1007,
         MK_BAD_PARAMETER = 0x3001,
         MK_NO_MINUTIAE = 0x4004,
@@ -96,9 +97,8 @@ namespace ActiveMKit_Enroll
             {
                 minutiae = null;
                 quality = 0;
-                // Library errors that are not listed here map to 0x1007 rather than to a failure
-                // code, so callers cannot tell them apart from success by status alone.
-                s = Errors.MK_NO_ERROR;
+                // Library errors that are not listed here map to MK_INTERNAL_ERROR.
+                s = Errors.MK_INTERNAL_ERROR;
                 switch (e.ErrorCode)
                 {
                     case 0x00000002: //MK_ERR_NO_FREE_MEMORY
@@ -111,7 +111,7 @@ namespace ActiveMKit_Enroll
                         s = Errors.MK_BAD_PARAMETER;
                         break;
                     default:
-                        s = Errors.MK_NO_ERROR;
+                        s = Errors.MK_INTERNAL_ERROR;
                         break;
                 }
             }

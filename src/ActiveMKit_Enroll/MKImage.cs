@@ -128,6 +128,8 @@ namespace ActiveMKit_Enroll
 
                     ms.Read(_value, 0, (int)ms.Length);
                 }
+                ImgSrc.Dispose();
+                gS.Dispose();
                 return;
             }
         }
@@ -164,6 +166,7 @@ namespace ActiveMKit_Enroll
 
                     ms.Read(_value, 0, (int)ms.Length);
                 }
+                ImgSrc.Dispose();
                 return;
             }
 		}
@@ -194,6 +197,7 @@ namespace ActiveMKit_Enroll
                     _value = new Byte[ms.Length];
                     ms.Read(_value, 0, (int)ms.Length);
                 }
+                ImgSrc.Dispose();
                 return;
             }
 		}
@@ -570,6 +574,7 @@ namespace ActiveMKit_Enroll
                             // This can be -1 for pixel formats that GetNbBytePerPixels doesn't
                             // list.
                             _numberOfBands = (short)GetNbBytePerPixels(bmp);
+                            bmp.Dispose();
                             _imageFormat = 1;
                         }
                     }
@@ -589,6 +594,7 @@ namespace ActiveMKit_Enroll
                             _sizeX = (short)bmp.Width;
                             _sizeY = (short)bmp.Height;
                             _numberOfBands = (short)GetNbBytePerPixels(bmp);
+                            bmp.Dispose();
                             _imageFormat = 2;
                         }
                     }
@@ -610,6 +616,7 @@ namespace ActiveMKit_Enroll
                                 _sizeX = (short)bmp.Width;
                                 _sizeY = (short)bmp.Height;
                                 _numberOfBands = (short)GetNbBytePerPixels(bmp);
+                                bmp.Dispose();
 
                             }
 
@@ -632,6 +639,7 @@ namespace ActiveMKit_Enroll
                             _sizeX = (short)bmp.Width;
                             _sizeY = (short)bmp.Height;
                             _numberOfBands = (short)GetNbBytePerPixels(bmp);
+                            bmp.Dispose();
                             _imageFormat = 4;
                         }
                     }
@@ -681,7 +689,7 @@ namespace ActiveMKit_Enroll
                         return;
                     }
 
-                    // BUFFER
+                    // BUFFER: unrecognised content without a valid raw size clears _value too.
                     if (sizeX > 0 && sizeY > 0 && nbBytePerPixel > 0 && nbBytePerPixel <= 3)
                     {
                         _value = newImage as byte[];
@@ -698,6 +706,8 @@ namespace ActiveMKit_Enroll
                         if (_value != null)
                             _imageFormat = 0;
                     }
+                    else
+                        _value = null;
 
                     break;
             }

@@ -53,7 +53,10 @@ namespace ActiveMKit_Enroll
                     }
                 }
             }
-            catch { }
+            catch
+            {
+                Marshal.ThrowExceptionForHR(-2147467259); // E_FAIL
+            }
         }
 
         public void SetRawData([In] int type,  [In] ref object data)
@@ -167,7 +170,10 @@ namespace ActiveMKit_Enroll
                     fs.Close();
                 }
             }
-            catch { }
+            catch
+            {
+                Marshal.ThrowExceptionForHR(-2147467259); // E_FAIL
+            }
         }
 
 		public void CompressEx([In] short requestedSize)

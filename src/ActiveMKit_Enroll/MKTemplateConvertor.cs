@@ -34,11 +34,11 @@ namespace ActiveMKit_Enroll
                 byte[] fp = i_FingerPos as byte[];
                 TemplateFormat format = GetTemplateFormat(i_ExportedFormat);
 
-                // A non-IntPtr[] or non-byte[] argument makes ckf or fp null, and this throws
-                // NullReferenceException instead of returning an error code.
-                int count = ckf.GetLength(0);
+                // A non-IntPtr[] or non-byte[] argument makes ckf or fp null, and the count 0: the
+                // result is then MK_BAD_PARAMETER.
+                int count = (ckf != null && fp != null) ? ckf.GetLength(0) : 0;
 
-                if (fp.GetLength(0) < count)
+                if (count > 0 && fp.GetLength(0) < count)
                     count = fp.GetLength(0);
 
                 // Only the first template and finger position are exported, even when count is
@@ -142,9 +142,8 @@ namespace ActiveMKit_Enroll
             {
                 try
                 {
-                    // An unboxing cast: i_FingerPos must be a boxed byte, otherwise
-                    // InvalidCastException escapes, because only MorphoKitException is caught.
-                    byte fg = (byte)i_FingerPos;
+                    // The finger position may come as any whole number: byte, short or int.
+                    byte fg = Convert.ToByte(i_FingerPos);
 
                     o_ExportedBuffer = conv.Convert(i_Template as byte[],
                                                  GetTemplateFormat(i_ImportedFormat),
@@ -206,11 +205,11 @@ namespace ActiveMKit_Enroll
                 format = (short)-3;
             }
 
-            // Unrecognised names fall back to unboxing the argument as a short numeric format; any
-            // other boxed type throws InvalidCastException.
+            // Unrecognised names fall back to reading the argument as a numeric format: a short, an
+            // int or a numeric string.
             if ( format < 0 )
             {
-                format = (short)i_Format;
+                format = Convert.ToInt16(i_Format);
             }
 
             return (TemplateFormat) format;

@@ -83,6 +83,20 @@ namespace ActiveMKit_Enroll.Tests
         }
 
         [Fact]
+        public void ReadFile_of_unknown_content_without_a_raw_size_keeps_no_stale_image()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 });
+            MKImage image = GreyImage();
+
+            image.ReadFile(path, 0, 0, 0);
+
+            Assert.Null(image.get_raw_image());
+            Assert.Null(image.GetImage(Bmp));
+            File.Delete(path);
+        }
+
+        [Fact]
         public void CompressionFactor_sets_the_JPEG_quality_the_WSQ_rate_and_the_JPEG_2000_ratio()
         {
             MKImage image = new MKImage();

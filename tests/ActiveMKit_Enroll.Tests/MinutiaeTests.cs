@@ -1,4 +1,5 @@
 using System.IO;
+using System.Runtime.InteropServices;
 using Xunit;
 
 namespace ActiveMKit_Enroll.Tests
@@ -30,6 +31,16 @@ namespace ActiveMKit_Enroll.Tests
 
             Assert.Equal(template, (byte[])loaded.rawDataAsVariant);
             File.Delete(path);
+        }
+
+        [Fact]
+        public void Save_and_Load_report_a_file_they_cannot_write_or_read()
+        {
+            MKMinutiae minutiae = Prints.Minutiae(Prints.Template(1));
+            string missing = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "template");
+
+            Assert.Throws<COMException>(() => minutiae.Save(missing));
+            Assert.Throws<COMException>(() => minutiae.Load(missing));
         }
 
         [Fact]

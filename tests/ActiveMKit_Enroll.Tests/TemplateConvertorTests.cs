@@ -67,6 +67,23 @@ namespace ActiveMKit_Enroll.Tests
         }
 
         [Fact]
+        public void Formats_and_finger_positions_may_come_as_ints_shorts_or_numeric_strings()
+        {
+            byte[] template = Prints.Template(1);
+            MKTemplateConvertor convertor = new MKTemplateConvertor();
+            object exported, converted, imported, fingerPos, extended = null;
+            IntPtr[] ckf = { Marshal.GetIUnknownForObject(template) };
+
+            Assert.Equal(Success, convertor.ExportMinutiae(ckf, new byte[] { 7 }, (int)AnsiFormat, out exported, ref extended));
+            Assert.Equal(Success, convertor.ImportMinutiae(exported, (short)((byte[])exported).Length, "3", out imported, out fingerPos, ref extended));
+            Assert.Equal(Success, convertor.ConvertMinutiae(template, IsoFmr, AnsiFormat, out converted, (short)7, ref extended));
+            Assert.Equal(exported, converted);
+            Assert.Equal(Success, convertor.ConvertMinutiae(template, IsoFmr, AnsiFormat, out converted, 7, ref extended));
+            Assert.Equal(exported, converted);
+            Marshal.Release(ckf[0]);
+        }
+
+        [Fact]
         public void ImportMinutiae_gives_one_template_a_finger_view()
         {
             MKTemplateConvertor convertor = new MKTemplateConvertor();
