@@ -37,7 +37,7 @@ namespace ActiveMKit_Enroll
     private float _anamorphismY = 1.0f;
     #endregion
 
-    #region MKACAQUISITION PUBLIC METHODS
+    #region MKACQUISITION PUBLIC METHODS
 
     public void Run([In,MarshalAs(UnmanagedType.Interface)] IMKImage image,
       [In, MarshalAs(UnmanagedType.Interface)]IMKMinutiae pks,
@@ -571,13 +571,13 @@ namespace ActiveMKit_Enroll
           // The format is inferred from the template size: 512 bytes means the normal format, and
           // anything else is treated as compact. For example, a size of 256 is imported as the
           // compact format.
-          refTemplate = converter.Import(pks.rawDataAsVariant as byte[], (minutiaeSize == 512 ? TemplateFormat.MORPHO_PK_NORMAL : TemplateFormat.MORPHO_PK_COMP), 0x2 /*fingerId*/);
-          template = converter.Import(refpks.rawDataAsVariant as byte[], (refMinutiaeSize == 512 ? TemplateFormat.MORPHO_PK_NORMAL : TemplateFormat.MORPHO_PK_COMP), 0x2 /*fingerId*/);
+          template = converter.Import(pks.rawDataAsVariant as byte[], (minutiaeSize == 512 ? TemplateFormat.MORPHO_PK_NORMAL : TemplateFormat.MORPHO_PK_COMP), 0x2 /*fingerId*/);
+          refTemplate = converter.Import(refpks.rawDataAsVariant as byte[], (refMinutiaeSize == 512 ? TemplateFormat.MORPHO_PK_NORMAL : TemplateFormat.MORPHO_PK_COMP), 0x2 /*fingerId*/);
 
           using (Sagem.MorphoKit.Authenticator auth = new Sagem.MorphoKit.Authenticator())
           {
-            _matchingScore = auth.Authenticate(template, refTemplate);
-            //MacthingThreshold
+            _matchingScore = auth.Authenticate(refTemplate, template);
+            //MatchingThreshold
             if (_matchingScore >= this._matchingThreshold)
             {
               userVer = 1;
