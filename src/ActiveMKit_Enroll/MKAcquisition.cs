@@ -265,7 +265,7 @@ namespace ActiveMKit_Enroll
         // effect.
         if (value > 0)
         {
-          this._qualityThreshold = (int)value;
+          this._qualityThreshold = value;
         }
       }
       get
@@ -282,7 +282,7 @@ namespace ActiveMKit_Enroll
         // 32767 cannot be set through this property.
         if (value > 0)
         {
-          this._matchingThreshold = (int)value;
+          this._matchingThreshold = value;
         }
       }
       get
@@ -708,7 +708,7 @@ namespace ActiveMKit_Enroll
         Marshal.ThrowExceptionForHR(-2147467259); // E_FAIL
       }
 
-      byte[] template = (i__minutiae as byte[]);
+      byte[] template = i__minutiae as byte[];
 
       if (template == null)
       {

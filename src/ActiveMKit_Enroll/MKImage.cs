@@ -407,10 +407,10 @@ namespace ActiveMKit_Enroll
 
                         if (img != null)
                         {
-                            ulong quality = 80;
+                            long quality = 80;
                             // The JPEG quality uses only factors 1..100; otherwise it stays 80.
                             if (_CompressionFactor != -1 && _CompressionFactor >= 1 && _CompressionFactor <= 100)
-                                quality = (ulong)_CompressionFactor;
+                                quality = _CompressionFactor;
 
                             using (MemoryStream ms = new MemoryStream(5242880))
                             {
@@ -426,7 +426,7 @@ namespace ActiveMKit_Enroll
                                 using (EncoderParameters myEncoderParameters = new EncoderParameters(1))
                                 {
                                     // Save the bitmap as a JPEG file with quality level passed through Method
-                                    myEncoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
+                                    myEncoderParameters.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, quality);
 
                                     img.Save(ms, myImageCodecInfo, myEncoderParameters);
 
@@ -444,11 +444,11 @@ namespace ActiveMKit_Enroll
 
                         if (img != null)
                         {
-                            uint wsqComp = 12; // bitrate
+                            int wsqComp = 12; // bitrate
                             // A factor of 20..1000 maps to factor/10, so 150 gives a bitrate value
                             // of 15. Anything else gives 12.
                             if (_CompressionFactor != -1 && _CompressionFactor >= 20 && _CompressionFactor <= 1000)
-                                wsqComp = (uint)_CompressionFactor / 10;
+                                wsqComp = _CompressionFactor / 10;
                                 
                             using (WSQ wsq = new WSQ())
                             {
@@ -456,12 +456,12 @@ namespace ActiveMKit_Enroll
                                 // formats are first reduced to grayscale.
                                 if (img.PixelFormat == PixelFormat.Format8bppIndexed)
                                 {
-                                    image = wsq.CompressBitmap(img, (int)wsqComp);
+                                    image = wsq.CompressBitmap(img, wsqComp);
                                 }
                                 else
                                 {
                                     using (Bitmap gs = ConvertToGrayscale(img))
-                                        image = wsq.CompressBitmap(gs, (int)wsqComp);
+                                        image = wsq.CompressBitmap(gs, wsqComp);
                                 }
                             }
                         }

@@ -29,7 +29,7 @@ namespace ActiveMKit_Enroll
                 {
                     ICoderResult result = pkCoder.Enroll(i_varImage as byte[], i_sImageWidth, i_sImageHeight, i_sFingerPos);
                     if (result.Quality == 0)
-                        return (short)-1;
+                        return -1;
 
                     byte[] template = result.Template;
                     template[AnsiViewImpression] = (byte)((template[AnsiViewImpression] & 0xF0) | (i_sImpressionType & 0x0F));
@@ -38,7 +38,7 @@ namespace ActiveMKit_Enroll
                 }
                 catch (MorphoKitException)
                 {
-                    return (short)-1;
+                    return -1;
                 }
             }
         }

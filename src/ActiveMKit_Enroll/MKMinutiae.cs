@@ -80,7 +80,7 @@ namespace ActiveMKit_Enroll
 		public void Compress()
 		{
             // 170 is the default requested compressed size; CompressEx accepts 135..256.
-            CompressEx((short)170);
+            CompressEx(170);
         }
 
 		public void Uncompress()

@@ -194,7 +194,7 @@ namespace ActiveMKit_Enroll
                         format = (short)TemplateFormat.MK_ISO_FMC_CS;
                         break;
                     default:
-                        format = (short)-2;
+                        format = -2;
 
                         break;
                 }
@@ -202,7 +202,7 @@ namespace ActiveMKit_Enroll
             catch (MarshalDirectiveException l)
             {
                 l.ToString();
-                format = (short)-3;
+                format = -3;
             }
 
             // Unrecognised names fall back to reading the argument as a numeric format: a short, an

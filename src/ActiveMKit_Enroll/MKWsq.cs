@@ -148,8 +148,8 @@ namespace ActiveMKit_Enroll
 
             short status = Decompress(wsqImage, out rawImage, out sizeXRaw, out sizeYRaw);
 
-            sizeX = (object)sizeXRaw;
-            sizeY = (object)sizeYRaw;
+            sizeX = sizeXRaw;
+            sizeY = sizeYRaw;
 
             return status;
         }
