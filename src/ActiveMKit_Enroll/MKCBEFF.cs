@@ -36,9 +36,8 @@ namespace ActiveMKit_Enroll
         {
           _cbeff.FormatType = (uint)value;
         }
-        catch (MorphoKitException e)
+        catch (MorphoKitException)
         {
-          e.ToString();
         }
       }
     }
@@ -58,9 +57,8 @@ namespace ActiveMKit_Enroll
         {
           _cbeff.FormatOwner = (uint)value;
         }
-        catch (MorphoKitException e)
+        catch (MorphoKitException)
         {
-          e.ToString();
         }
       }
     }
@@ -80,9 +78,8 @@ namespace ActiveMKit_Enroll
         {
           _cbeff.EncryptionOption = (EncryptionOption)value;
         }
-        catch (MorphoKitException e)
+        catch (MorphoKitException)
         {
-          e.ToString();
         }
       }
     }
@@ -102,9 +99,8 @@ namespace ActiveMKit_Enroll
         {
           _cbeff.IntegrityOption = (IntegrityOption)value;
         }
-        catch (MorphoKitException e)
+        catch (MorphoKitException)
         {
-          e.ToString();
         }
       }
     }
@@ -124,9 +120,8 @@ namespace ActiveMKit_Enroll
         {
           _cbeff.BiometricType = (Sagem.MorphoKit.BiometricType)value;
         }
-        catch (MorphoKitException e)
+        catch (MorphoKitException)
         {
-          e.ToString();
         }
       }
     }
@@ -146,9 +141,8 @@ namespace ActiveMKit_Enroll
         {
           _cbeff.ProcessedLevel = (Sagem.MorphoKit.ProcessedLevel)value;
         }
-        catch (MorphoKitException e)
+        catch (MorphoKitException)
         {
-          e.ToString();
         }
       }
     }
@@ -168,9 +162,8 @@ namespace ActiveMKit_Enroll
         {
           _cbeff.Purpose = (Sagem.MorphoKit.Purpose)value;
         }
-        catch (MorphoKitException e)
+        catch (MorphoKitException)
         {
-          e.ToString();
         }
       }
     }
@@ -190,9 +183,8 @@ namespace ActiveMKit_Enroll
         {
           _cbeff.Quality = (Sagem.MorphoKit.Quality)value;
         }
-        catch (MorphoKitException e)
+        catch (MorphoKitException)
         {
-          e.ToString();
         }
       }
     }
@@ -215,9 +207,8 @@ namespace ActiveMKit_Enroll
                 // A value that is not a byte array is passed on as null.
                 _cbeff.BiometricDataBlock = value as byte[];
             }
-            catch (MorphoKitException e)
+            catch (MorphoKitException)
             {
-                e.ToString();
             }
         }
     }
@@ -257,8 +248,7 @@ namespace ActiveMKit_Enroll
             return s;
         }
 
-        byte[] bdb = res.Buffer;
-        o_Buffer = bdb;
+        o_Buffer = res.Buffer;
         s = Convert.ToInt16(res.Result);
 
         return s;

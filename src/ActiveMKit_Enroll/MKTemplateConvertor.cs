@@ -47,9 +47,7 @@ namespace ActiveMKit_Enroll
                 {
                     try
                     {
-                        object maybeCkf = Marshal.GetObjectForIUnknown(ckf[0]);
-
-                        o_ExportedBuffer = conv.Export(maybeCkf as byte[], fp[0], format);
+                        o_ExportedBuffer = conv.Export(Marshal.GetObjectForIUnknown(ckf[0]) as byte[], fp[0], format);
                         error = Errors.MK_SUCCESS;
                     }
                     catch (MorphoKitException myEx)
@@ -177,9 +175,7 @@ namespace ActiveMKit_Enroll
 
             try
             {
-                String myStr = i_Format.ToString();
-            
-                switch (myStr)
+                switch (i_Format.ToString())
                 {
                     case "ANSI_378":
                         format = (short)TemplateFormat.MK_ANSI_378;
@@ -199,9 +195,8 @@ namespace ActiveMKit_Enroll
                         break;
                 }
             }
-            catch (MarshalDirectiveException l)
+            catch (MarshalDirectiveException)
             {
-                l.ToString();
                 format = -3;
             }
 
