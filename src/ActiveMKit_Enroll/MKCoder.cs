@@ -128,11 +128,11 @@ namespace ActiveMKit_Enroll
       {
         // Only the low 7 bits are kept, and only 1, 2 and 10 are accepted. For example, 0x8A
         // selects 10. Any other value keeps the current algorithm.
-        short t_my_coding = (short)(value & 0x7F);
+        short coderType = (short)(value & 0x7F);
 
-        if (t_my_coding == 1 || t_my_coding == 2 || t_my_coding == 10)
+        if (coderType == 1 || coderType == 2 || coderType == 10)
         {
-          this._CoderAlgorithm = t_my_coding;
+          this._CoderAlgorithm = coderType;
         }
       }
       get

@@ -355,12 +355,12 @@ namespace ActiveMKit_Enroll
                                 byte[] buffer = new byte[width * height * nbBPP];
                                 image = buffer;
 
-                                byte[] t1 = new byte[converted.Stride * height];
-                                System.Runtime.InteropServices.Marshal.Copy(converted.Scan0, t1, 0, converted.Stride * height);
+                                byte[] paddedRows = new byte[converted.Stride * height];
+                                System.Runtime.InteropServices.Marshal.Copy(converted.Scan0, paddedRows, 0, converted.Stride * height);
 
                                 for (int i = 0; i < height; ++i)
                                 {
-                                    Array.Copy(t1, i * converted.Stride, buffer, i * width * nbBPP, width * nbBPP);
+                                    Array.Copy(paddedRows, i * converted.Stride, buffer, i * width * nbBPP, width * nbBPP);
 
                                     // GDI+ stores pixels as BGR; raw buffers here are RGB. Only
                                     // 3-byte pixels are swapped, so 4-byte ARGB keeps BGRA order.
@@ -725,12 +725,12 @@ namespace ActiveMKit_Enroll
 
 			// Same stride handling as above: width bytes per source row, padded rows in the
 			// bitmap.
-			byte[] t1 = new byte[converted.Stride * height];
+			byte[] paddedRows = new byte[converted.Stride * height];
  
             for (int i = 0; i < height; ++i)
-                Array.Copy(buffer, i * width, t1, i * converted.Stride, width);          
+                Array.Copy(buffer, i * width, paddedRows, i * converted.Stride, width);          
 
-			System.Runtime.InteropServices.Marshal.Copy( t1, 0, converted.Scan0, converted.Stride * height);
+			System.Runtime.InteropServices.Marshal.Copy( paddedRows, 0, converted.Scan0, converted.Stride * height);
 			bm.UnlockBits(converted);
 
 			ColorPalette p = bm.Palette;
@@ -780,12 +780,12 @@ namespace ActiveMKit_Enroll
                 ImageLockMode.ReadWrite,
                 PixelFormat.Format8bppIndexed);
 
-            byte[] t1 = new byte[converted.Stride * source.Height];
+            byte[] paddedRows = new byte[converted.Stride * source.Height];
 
             for (int i = 0; i < source.Height; ++i)
-                Array.Copy(buffer, i * source.Width, t1, i * converted.Stride, source.Width);
+                Array.Copy(buffer, i * source.Width, paddedRows, i * converted.Stride, source.Width);
 
-            System.Runtime.InteropServices.Marshal.Copy(t1, 0, converted.Scan0, converted.Stride * grayScale.Height);
+            System.Runtime.InteropServices.Marshal.Copy(paddedRows, 0, converted.Scan0, converted.Stride * grayScale.Height);
             grayScale.UnlockBits(converted);
 
             return grayScale;

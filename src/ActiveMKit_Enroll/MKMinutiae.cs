@@ -17,7 +17,7 @@ namespace ActiveMKit_Enroll
 
         private byte[] _classification;
 
-        private byte[] _directionnalMatrix;
+        private byte[] _directionalMatrix;
 
         #region IMKMinutiae Members
 
@@ -109,7 +109,7 @@ namespace ActiveMKit_Enroll
             _sizeX = 0;
             _sizeY = 0;
             _classification = null;
-            _directionnalMatrix = null;
+            _directionalMatrix = null;
         }
 
 		public int SizeImageX
@@ -125,11 +125,11 @@ namespace ActiveMKit_Enroll
 		{
 			get
             {
-                return _directionnalMatrix;
+                return _directionalMatrix;
             }
 			set
             {
-                _directionnalMatrix = value as byte[];
+                _directionalMatrix = value as byte[];
             }
         }
 
